@@ -1,0 +1,26 @@
+using System;
+
+namespace LudumDare26
+{
+	public static class Math3D
+	{
+		public static float GetScreenY1 (float z)
+		{
+			// Result is truncated to whole pixels; for z = 1 this gives 75 + 75 = 150.
+			return (int)(75f / z + 150f / 2);
+		}
+
+		public static float GetScreenY2 (float z)
+		{
+			// Mirrors GetScreenY1 about the middle row 75.
+			return (int)(-(GetScreenY1 (z) - 150f / 2) + 150f / 2);
+		}
+
+		public static float GetScreenX (float x, float screenY)
+		{
+			float tempZ = -Math.Abs (screenY - 150f / 2);
+			// Scale grows with distance from the middle row, centred on column 100.
+			return 2 * tempZ * x + 200f / 2;
+		}
+	}
+}
