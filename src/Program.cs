@@ -373,9 +373,9 @@ namespace LudumDare26
                         foreach (Block blo in Blocks)
                         {
                             // Blocks are drawn with their x negated, so an enemy at X falls in the
-                            // block whose X is -(Int32)X - 1. For example, an enemy at 3.5 checks
-                            // the block at X = -4.
-                            if (blo.X == -(Int32)ene.X - 1 && blo.Z == (Int32)ene.Z)
+                            // block whose X is -Floor(X) - 1. For example, an enemy at 3.5 checks
+                            // the block at X = -4, and one at -3.5 the block at X = 3.
+                            if (blo.X == -(Int32)Math.Floor(ene.X) - 1 && blo.Z == (Int32)Math.Floor(ene.Z))
                             {
                                 blocked = true;
                                 break;
@@ -765,15 +765,17 @@ namespace LudumDare26
         }
 
         /// <summary>
-        /// Frees the sounds and the OpenGL texture.
+        /// Frees the sounds and the OpenGL texture, then terminates GLFW.
         /// </summary>
         public void Dispose()
         {
             DisposeResource(hurt);
             DisposeResource(shoot);
+            DisposeResource(HealthPack);
             // The OpenGL texture is deleted here. This must run while the GL context still exists,
             // before Glfw.Terminate.
             GL.DeleteTextures(1, ref this.textureID);
+            Glfw.Terminate();
         }
 
         private static void Main(String[] args)
@@ -836,7 +838,7 @@ namespace LudumDare26
                 Boolean blocked = false;
                 foreach (Block bl in Blocks)
                 {
-                    if (bl.X == -(Int32)g.X - 1 && bl.Z == (Int32)g.Z)
+                    if (bl.X == -(Int32)Math.Floor(g.X) - 1 && bl.Z == (Int32)Math.Floor(g.Z))
                     {
                         blocked = true;
                         break;
@@ -920,36 +922,29 @@ namespace LudumDare26
         /// </summary>
         public void Run()
         {
-            try
+            Glfw.Init();
+            Glfw.OpenWindowHint(OpenWindowHint.NoResize, 1);
+            Glfw.OpenWindow(WindowWidth, WindowHeight, 8, 8, 8, 8, 24, 0, WindowMode.Window);
+            Glfw.SetWindowTitle("Dungeon of the Rectangles");
+            Glfw.Disable(GlfwEnableCap.MouseCursor);
+            Glfw.SwapInterval(true);
+
+            Init();
+
+            Glfw.PollEvents();
+            // The timer is reset after loading, so the first frame's delta does not include
+            // Init time.
+            Glfw.SetTime(0.0);
+
+            while (Glfw.GetWindowParam(WindowParam.Opened) == 1 && !Glfw.GetKey(Key.Escape))
             {
-                Glfw.Init();
-                Glfw.OpenWindowHint(OpenWindowHint.NoResize, 1);
-                Glfw.OpenWindow(WindowWidth, WindowHeight, 8, 8, 8, 8, 24, 0, WindowMode.Window);
-                Glfw.SetWindowTitle("Dungeon of the Rectangles");
-                Glfw.Disable(GlfwEnableCap.MouseCursor);
-                Glfw.SwapInterval(true);
-
-                Init();
-
-                Glfw.PollEvents();
-                // The timer is reset after loading, so the first frame's delta does not include
-                // Init time.
+                // The time is read and the timer reset each frame, so delta is the seconds
+                // since the previous frame.
+                Single delta = (Single)Glfw.GetTime();
                 Glfw.SetTime(0.0);
-
-                while (Glfw.GetWindowParam(WindowParam.Opened) == 1 && !Glfw.GetKey(Key.Escape))
-                {
-                    // The time is read and the timer reset each frame, so delta is the seconds
-                    // since the previous frame.
-                    Single delta = (Single)Glfw.GetTime();
-                    Glfw.SetTime(0.0);
-                    Update(delta);
-                    Draw();
-                    Glfw.PollEvents();
-                }
-            }
-            finally
-            {
-                Glfw.Terminate();
+                Update(delta);
+                Draw();
+                Glfw.PollEvents();
             }
         }
 

@@ -185,7 +185,7 @@ namespace LudumDare26
         public void Draw()
         {
             // The x coordinate is negated when drawing. Enemy placement matches this by testing
-            // the block at -(Int32)X - 1.
+            // the block at -Floor(X) - 1.
             if (alongX)
             {
                 DrawWallRotated(-x, z, -program.Rotation);
