@@ -96,6 +96,7 @@ namespace LudumDare26
 								// Non-enemy sprites write null, clearing any enemy recorded at
 								// this pixel.
 								program.SetForegroundBufferPixel (scrX, scrY, ProvideEnemy ());
+								IsExposed = true;
 							}
 						}
 					}

@@ -479,7 +479,7 @@ namespace LudumDare26
                     // The red tint from HurtPlayer fades from 1 to 0 over one second.
                     if (redness > 0)
                     {
-                        redness -= time;
+                        redness = Math.Max(redness - time, 0.0f);
                     }
                     else
                     {

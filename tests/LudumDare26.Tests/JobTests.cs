@@ -46,6 +46,21 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
+        public void J1_InitPlacesEveryEnemyOnACellFreeOfBlocks()
+        {
+            Program p = new Program();
+            // Init stops at the resources, which the test host does not embed; the maze and the
+            // enemies are built by then.
+            Assert.ThrowsAny<Exception>(() => Game.Call(p, "Init"));
+            Assert.Equal(1500, p.Enemies.Count);
+            // A block is drawn from -X - 1 to -X, and from Z to Z + 1.
+            foreach (Enemy e in p.Enemies)
+            {
+                Assert.DoesNotContain(p.Blocks, b => e.X > -b.X - 1 && e.X < -b.X && e.Z > b.Z && e.Z < b.Z + 1);
+            }
+        }
+
+        [Fact]
         public void J2_IntroShowsTitleThenInstructionsAndSpaceStartsPlay()
         {
             Program p = Game.New(GameState.Intro);
