@@ -10,12 +10,13 @@ using Xunit;
 namespace LudumDare26.Tests
 {
     /// <summary>
-    /// One test for each of the game's jobs, J1 to J10.
+    /// One test for each thing the game does for a player: start, intro, view, look, move, shoot,
+    /// enemy attacks, health packs, end screen and exit.
     /// </summary>
     public class JobTests
     {
         [Fact]
-        public void J1_StartOpensTheWindowAndShowsTheIntroThroughTheTexture()
+        public void StartOpensTheWindowAndShowsTheIntroThroughTheTexture()
         {
             using (Process game = Game.Start())
             {
@@ -46,7 +47,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J1_InitPlacesEveryEnemyOnACellFreeOfBlocks()
+        public void InitPlacesEveryEnemyOnACellFreeOfBlocks()
         {
             Program p = new Program();
             // Init stops at the resources, which the test host does not embed; the maze and the
@@ -61,7 +62,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J2_IntroShowsTitleThenInstructionsAndSpaceStartsPlay()
+        public void IntroShowsTitleThenInstructionsAndSpaceStartsPlay()
         {
             Program p = Game.New(GameState.Intro);
             using (new Window())
@@ -88,7 +89,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J3_GameplayViewDrawsWallEnemyCrosshairHeartsAndPostProcesses()
+        public void GameplayViewDrawsWallEnemyCrosshairHeartsAndPostProcesses()
         {
             Program p = Game.New(GameState.GamePlay);
             // A block 1.5 ahead of the player and an enemy 1 ahead, a little to the right.
@@ -116,7 +117,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J4_HorizontalMouseTravelTurnsTheView()
+        public void HorizontalMouseTravelTurnsTheView()
         {
             Program p = Game.New(GameState.GamePlay);
             using (new Window())
@@ -130,7 +131,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J5_WasdMovesRelativeToTheViewUntilABlockIsAhead()
+        public void WasdMovesRelativeToTheViewUntilABlockIsAhead()
         {
             Program p = Game.New(GameState.GamePlay);
             using (new Window())
@@ -164,7 +165,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J6_ClickKillsTheEnemyUnderTheCrosshairOncePerPress()
+        public void ClickKillsTheEnemyUnderTheCrosshairOncePerPress()
         {
             Program p = Game.New(GameState.GamePlay);
             // Every cell is a block but the one of an enemy at (-3.5, -3.5), where the
@@ -206,7 +207,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J7_AnEnemyInRangeChargesTwoSecondsThenShoots()
+        public void AnEnemyInRangeChargesTwoSecondsThenShoots()
         {
             Program p = Game.New(GameState.GamePlay);
             Enemy enemy = new Enemy(p, -0.5f, 2.5f);
@@ -224,7 +225,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J8_WalkingOntoABobbingPackHealsAndRemovesIt()
+        public void WalkingOntoABobbingPackHealsAndRemovesIt()
         {
             Program p = Game.New(GameState.GamePlay);
             p.PlayerHealth = 0.5f;
@@ -241,7 +242,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J9_DeathShowsTheKillsAndWritesANewHighscore()
+        public void DeathShowsTheKillsAndWritesANewHighscore()
         {
             Game.InNewDirectory(() =>
             {
@@ -262,7 +263,7 @@ namespace LudumDare26.Tests
         }
 
         [Fact]
-        public void J10_EscEndsTheGameCleanly()
+        public void EscEndsTheGameCleanly()
         {
             using (Process game = Game.Start())
             {
