@@ -17,14 +17,14 @@ namespace LudumDare26
 		public float GameHeight { get; private set; }
 		public bool IsExposed { get; private set; }
 
-		public BillBoardedSprite (Program prgrm, float x, float y, float z, float wGame, float hGame, int width, int height) : base (width, height)
+		public BillBoardedSprite (Program prog, float x, float y, float z, float gameWidth, float gameHeight, int width, int height) : base (width, height)
 		{
-			program = prgrm;
+			program = prog;
 			X = x;
 			Z = z;
 			Y = y;
-			GameWidth = wGame;
-			GameHeight = hGame;
+			GameWidth = gameWidth;
+			GameHeight = gameHeight;
 		}
 
 		protected virtual Enemy ProvideEnemy()
@@ -50,7 +50,7 @@ namespace LudumDare26
 			// drawn.
 			if (z2 >= 0 && x2 * x2 + z2 * z2 < 16) {
 
-				float screenY = Math3D.GetScreenY1 ( z2);
+				float screenY = Math3D.GetScreenBottomY ( z2);
 				float middle = Math.Abs (screenY - 150 / 2);
 				float screenY1 = screenY - GameHeight * 2 * middle;
 
@@ -84,12 +84,12 @@ namespace LudumDare26
 							if (scrY >= 0 && scrY < 150 &&
 							    Math.Abs (depthSquared) < program.GetZBufferPixel (scrX, scrY)) {
 
-								float x3 = Math.Abs ((scrX - screenX1) / (float)(screenX2 - screenX1));
-								float y3 = Math.Abs ((scrY - screenY1) / (float)(screenY - screenY1));
+								float fractionX = Math.Abs ((scrX - screenX1) / (float)(screenX2 - screenX1));
+								float fractionY = Math.Abs ((scrY - screenY1) / (float)(screenY - screenY1));
 
-								int textW = (int)(x3 * Width);
-								int textH = (int)(y3 * Height);
-								uint color = GetPixel (textW, textH);
+								int textureX = (int)(fractionX * Width);
+								int textureY = (int)(fractionY * Height);
+								uint color = GetPixel (textureX, textureY);
 
 								program.SetPixel (scrX, scrY, color);
 								program.SetZBufferPixel (scrX, scrY, Math.Abs (depthSquared));

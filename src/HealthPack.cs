@@ -7,9 +7,9 @@ namespace LudumDare26
 		readonly Program program;
 		float totalTime;
 
-		public HealthPack (Program prgrm, float x, float z) : base (prgrm, x, 0, z, 0.3f, 0.3f, 7, 7)
+		public HealthPack (Program prog, float x, float z) : base (prog, x, 0, z, 0.3f, 0.3f, 7, 7)
 		{
-			program = prgrm;
+			program = prog;
 
 			Clear (0xFF888888);
 			for (int i = 0; i < Width; i++) {
@@ -39,7 +39,7 @@ namespace LudumDare26
 				// heal.
 				ShouldBeRemoved = true;
 				if (program.PlayerHealth < 1) {
-					program.HealthPack.Play ();
+					program.HealthPackSound.Play ();
 					program.PlayerHealth += 0.2f;
 					// Health is capped at 1.
 					program.PlayerHealth = Math.Min (program.PlayerHealth, 1f);

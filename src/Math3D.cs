@@ -4,16 +4,16 @@ namespace LudumDare26
 {
 	public static class Math3D
 	{
-		public static float GetScreenY1 (float z)
+		public static float GetScreenBottomY (float z)
 		{
 			// Result is truncated to whole pixels; for z = 1 this gives 75 + 75 = 150.
 			return (int)(75f / z + 150f / 2);
 		}
 
-		public static float GetScreenY2 (float z)
+		public static float GetScreenTopY (float z)
 		{
-			// Mirrors GetScreenY1 about the middle row 75.
-			return (int)(-(GetScreenY1 (z) - 150f / 2) + 150f / 2);
+			// Mirrors GetScreenBottomY about the middle row 75.
+			return (int)(-(GetScreenBottomY (z) - 150f / 2) + 150f / 2);
 		}
 
 		public static float GetScreenX (float x, float screenY)

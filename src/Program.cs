@@ -242,7 +242,7 @@ namespace LudumDare26
         /// Gets the health pack's sound.
         /// </summary>
         /// <value>The health pack sound.</value>
-        public Sound HealthPack
+        public Sound HealthPackSound
         {
             get;
             private set;
@@ -358,24 +358,24 @@ namespace LudumDare26
 
                 // The foreground buffer holds the nearest enemy at each pixel, or null where a
                 // floor or wall is nearest. Walls in front of an enemy therefore block the shot.
-                Enemy en = GetForegroundBufferPixel(middleX, middleY);
-                if (en != null)
+                Enemy hit = GetForegroundBufferPixel(middleX, middleY);
+                if (hit != null)
                 {
                     rectanglesKilled++;
-                    Enemy ene;
+                    Enemy replacement;
                     Boolean blocked;
                     do
                     {
                         // Next(-50, 50) gives -50..49. Adding 0.5 puts the enemy at the centre of
                         // a cell.
-                        ene = new Enemy(this, RandomInstance.Next(-50, 50) + 0.5f, RandomInstance.Next(-50, 50) + 0.5f);
+                        replacement = new Enemy(this, RandomInstance.Next(-50, 50) + 0.5f, RandomInstance.Next(-50, 50) + 0.5f);
                         blocked = false;
                         foreach (Block blo in Blocks)
                         {
                             // Blocks are drawn with their x negated, so an enemy at X falls in the
                             // block whose X is -Floor(X) - 1. For example, an enemy at 3.5 checks
                             // the block at X = -4, and one at -3.5 the block at X = 3.
-                            if (blo.X == -(Int32)Math.Floor(ene.X) - 1 && blo.Z == (Int32)Math.Floor(ene.Z))
+                            if (blo.X == -(Int32)Math.Floor(replacement.X) - 1 && blo.Z == (Int32)Math.Floor(replacement.Z))
                             {
                                 blocked = true;
                                 break;
@@ -386,13 +386,13 @@ namespace LudumDare26
 
                     // The replacement is added before the killed enemy is removed, so the enemy
                     // count stays constant.
-                    Enemies.Add(ene);
+                    Enemies.Add(replacement);
                     // One kill in four drops a health pack where the killed enemy stood.
                     if (RandomInstance.Next(4) == 0)
                     {
-                        HealthPacks.Add(new HealthPack(this, en.X, en.Z));
+                        HealthPacks.Add(new HealthPack(this, hit.X, hit.Z));
                     }
-                    Enemies.Remove(en);
+                    Enemies.Remove(hit);
                 }
             }
 
@@ -771,7 +771,7 @@ namespace LudumDare26
         {
             DisposeResource(hurt);
             DisposeResource(shoot);
-            DisposeResource(HealthPack);
+            DisposeResource(HealthPackSound);
             // The OpenGL texture is deleted here. This must run while the GL context still exists,
             // before Glfw.Terminate.
             GL.DeleteTextures(1, ref this.textureID);
@@ -834,11 +834,11 @@ namespace LudumDare26
 
             for (Int32 i = 0; i < 1500; i++)
             {
-                Enemy g = new Enemy(this, RandomInstance.Next(-50, 50) + 0.5f, RandomInstance.Next(-50, 50) + 0.5f);
+                Enemy enemy = new Enemy(this, RandomInstance.Next(-50, 50) + 0.5f, RandomInstance.Next(-50, 50) + 0.5f);
                 Boolean blocked = false;
                 foreach (Block bl in Blocks)
                 {
-                    if (bl.X == -(Int32)Math.Floor(g.X) - 1 && bl.Z == (Int32)Math.Floor(g.Z))
+                    if (bl.X == -(Int32)Math.Floor(enemy.X) - 1 && bl.Z == (Int32)Math.Floor(enemy.Z))
                     {
                         blocked = true;
                         break;
@@ -853,7 +853,7 @@ namespace LudumDare26
                 }
                 else
                 {
-                    Enemies.Add(g);
+                    Enemies.Add(enemy);
                 }
             }
 
@@ -864,7 +864,7 @@ namespace LudumDare26
             PlayerZ = 0.5f;
             hurt = new Sound(Assembly.GetEntryAssembly().GetManifestResourceStream("LudumDare26.Hurt.wav"), "wav");
             shoot = new Sound(Assembly.GetEntryAssembly().GetManifestResourceStream("LudumDare26.Shoot.wav"), "wav");
-            HealthPack = new Sound(Assembly.GetEntryAssembly().GetManifestResourceStream("LudumDare26.HealthPack.wav"), "wav");
+            HealthPackSound = new Sound(Assembly.GetEntryAssembly().GetManifestResourceStream("LudumDare26.HealthPack.wav"), "wav");
             font = new Texture2D(Assembly.GetEntryAssembly().GetManifestResourceStream("LudumDare26.Font.png"));
 
             // OpenGL setup

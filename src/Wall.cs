@@ -78,9 +78,9 @@ namespace LudumDare26
                 // caller picks that direction from the wall's axis.
                 Vector2 wallEndPos = wallPos + new Vector2(-cosRot, sinRot);
 
-                Single screen3Dwall1 = Math3D.GetScreenY2(wallPos.Y);
-                Single screen3Dwall2 = Math3D.GetScreenY1(wallPos.Y);
-                Single screen3Dwall3 = Math3D.GetScreenY2(wallEndPos.Y);
+                Single screen3Dwall1 = Math3D.GetScreenTopY(wallPos.Y);
+                Single screen3Dwall2 = Math3D.GetScreenBottomY(wallPos.Y);
+                Single screen3Dwall3 = Math3D.GetScreenTopY(wallEndPos.Y);
                 // Three screen points are built: the corner's top, the corner's bottom at the same
                 // column, and the far end's top. The far end's bottom is inferred in
                 // ConnectPoints3D by mirroring the top edge's slope.

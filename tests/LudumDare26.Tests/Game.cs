@@ -38,7 +38,7 @@ namespace LudumDare26.Tests
             p.PlayerZ = 0.5f;
             Set(p, "hurt", new Sound(Resource("Hurt.wav"), "wav"));
             Set(p, "shoot", new Sound(Resource("Shoot.wav"), "wav"));
-            Set(p, "HealthPack", new Sound(Resource("HealthPack.wav"), "wav"));
+            Set(p, "HealthPackSound", new Sound(Resource("HealthPack.wav"), "wav"));
             Set(p, "font", new Texture2D(Resource("Font.png")));
             Set(p, "state", state);
             return p;
