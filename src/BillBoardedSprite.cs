@@ -51,7 +51,7 @@ namespace LudumDare26
 			if (z2 >= 0 && x2 * x2 + z2 * z2 < 16) {
 
 				float screenY = Math3D.GetScreenBottomY ( z2);
-				float middle = Math.Abs (screenY - 150 / 2);
+				float middle = Math.Abs (screenY - Program.PixelHeight / 2);
 				float screenY1 = screenY - GameHeight * 2 * middle;
 
 
@@ -68,24 +68,24 @@ namespace LudumDare26
 					
 				float depthSquared = 1;
 
-				if (screenY < 150) {
+				if (screenY < Program.PixelHeight) {
 					// Depth grows as the sprite nears the horizon; at screenY 150 or below it
 					// stays 1.
-					depthSquared = 150f / 2 / middle;
+					depthSquared = Program.PixelHeight / 2f / middle;
 				}
 
 				IsExposed = false;
 
 				for (int scrX = (int)screenX1; scrX < (int)screenX2; scrX++) {
-					if (scrX >= 0 && scrX < 200) {
+					if (scrX >= 0 && scrX < Program.PixelWidth) {
 						for (int scrY = (int)screenY1; scrY < (int)screenY; scrY++) {
 							// A pixel is written only when nearer than what the z-buffer holds,
 							// and then it claims that depth.
-							if (scrY >= 0 && scrY < 150 &&
+							if (scrY >= 0 && scrY < Program.PixelHeight &&
 							    Math.Abs (depthSquared) < program.GetZBufferPixel (scrX, scrY)) {
 
-								float fractionX = Math.Abs ((scrX - screenX1) / (float)(screenX2 - screenX1));
-								float fractionY = Math.Abs ((scrY - screenY1) / (float)(screenY - screenY1));
+								float fractionX = Math.Abs ((scrX - screenX1) / (screenX2 - screenX1));
+								float fractionY = Math.Abs ((scrY - screenY1) / (screenY - screenY1));
 
 								int textureX = (int)(fractionX * Width);
 								int textureY = (int)(fractionY * Height);

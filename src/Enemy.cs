@@ -32,8 +32,6 @@ namespace LudumDare26
 			float deltaZ = enemyZ - enemyPZ;
 			float deltaTestX = deltaX / 10f;
 			float deltaTestZ = deltaZ / 10f;
-			float tempX = enemyX;
-			float tempZ = enemyZ;
 
 			// Samples ten points from the enemy toward the player, excluding the player's own
 			// point; any block hit blocks the shot.
@@ -41,8 +39,8 @@ namespace LudumDare26
 			for (int i = 0; i < testSteps; i++) {
 				float subX = deltaTestX * i;
 				float subZ = deltaTestZ * i;
-				float testX = tempX - subX;
-				float testZ = tempZ - subZ;
+				float testX = enemyX - subX;
+				float testZ = enemyZ - subZ;
 				int intTestX = (int)Math.Ceiling (testX);
 				int intTestZ = (int)Math.Floor (testZ);
 				foreach (var block in program.Blocks) {

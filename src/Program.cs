@@ -353,8 +353,8 @@ namespace LudumDare26
 
                 // This is the centre of the 200x150 frame and matches the crosshair drawn in
                 // DrawCrossHair.
-                Int32 middleX = 100;
-                Int32 middleY = 75;
+                Int32 middleX = PixelWidth / 2;
+                Int32 middleY = PixelHeight / 2;
 
                 // The foreground buffer holds the nearest enemy at each pixel, or null where a
                 // floor or wall is nearest. Walls in front of an enemy therefore block the shot.
@@ -539,7 +539,7 @@ namespace LudumDare26
                 // depth 1, and rows near the middle approach the horizon. Row 75 gives float
                 // infinity, which PostProcess turns into black.
                 Single adjY = y - (PixelHeight / 2);
-                Single color = (Single)(PixelHeight / 2) / Math.Abs(adjY);
+                Single color = (PixelHeight / 2) / Math.Abs(adjY);
                 SetZBufferPixel(x, y, color);
                 // Every frame starts with no enemy at any pixel. Enemies and walls then overwrite
                 // this entry where they are nearest.
@@ -560,18 +560,18 @@ namespace LudumDare26
             {
                 // Hearts are 2x2 pixels spaced 4 apart, centred on column 100, in rows 147 and
                 // 148.
-                this.SetPixel(4 * k + 1 + (WindowWidth / 8), WindowHeight / Scale - 3, 0xFFFF0000);
-                this.SetPixel(4 * k + 1 + (WindowWidth / 8), WindowHeight / Scale - 2, 0xFFFF0000);
-                this.SetPixel(4 * k + 2 + (WindowWidth / 8), WindowHeight / Scale - 3, 0xFFFF0000);
-                this.SetPixel(4 * k + 2 + (WindowWidth / 8), WindowHeight / Scale - 2, 0xFFFF0000);
+                this.SetPixel(4 * k + 1 + (PixelWidth / 2), PixelHeight - 3, 0xFFFF0000);
+                this.SetPixel(4 * k + 1 + (PixelWidth / 2), PixelHeight - 2, 0xFFFF0000);
+                this.SetPixel(4 * k + 2 + (PixelWidth / 2), PixelHeight - 3, 0xFFFF0000);
+                this.SetPixel(4 * k + 2 + (PixelWidth / 2), PixelHeight - 2, 0xFFFF0000);
             }
 
             for (Int32 z = -5 + i; z < 5; z++)
             {
-                this.SetPixel(4 * z + 1 + (WindowWidth / 8), WindowHeight / Scale - 3, 0xFF888888);
-                this.SetPixel(4 * z + 1 + (WindowWidth / 8), WindowHeight / Scale - 2, 0xFF888888);
-                this.SetPixel(4 * z + 2 + (WindowWidth / 8), WindowHeight / Scale - 3, 0xFF888888);
-                this.SetPixel(4 * z + 2 + (WindowWidth / 8), WindowHeight / Scale - 2, 0xFF888888);
+                this.SetPixel(4 * z + 1 + (PixelWidth / 2), PixelHeight - 3, 0xFF888888);
+                this.SetPixel(4 * z + 1 + (PixelWidth / 2), PixelHeight - 2, 0xFF888888);
+                this.SetPixel(4 * z + 2 + (PixelWidth / 2), PixelHeight - 3, 0xFF888888);
+                this.SetPixel(4 * z + 2 + (PixelWidth / 2), PixelHeight - 2, 0xFF888888);
             }
         }
 
@@ -911,9 +911,9 @@ namespace LudumDare26
                 factor = Math.Min(factor, 1.0f);
                 // Redness reduces only green and blue, tinting the frame red after a hit.
                 return UintFromColor(a, 
-                    (Byte)((Single)r * factor),
-                    (Byte)((Single)g * factor * (1 - redness)),
-                    (Byte)((Single)b * factor * (1 - redness)));
+                    (Byte)(r * factor),
+                    (Byte)(g * factor * (1 - redness)),
+                    (Byte)(b * factor * (1 - redness)));
             });
         }
 

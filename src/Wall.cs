@@ -104,7 +104,7 @@ namespace LudumDare26
         {
             // The slope of the top edge in screen pixels per column. The bottom edge is assumed to
             // run with the opposite slope, so the wall is symmetric about the horizon.
-            Single slope = (Single)(pOtherTop.Y - pOriginTop.Y) / (Single)(pOtherTop.X - pOriginTop.X);
+            Single slope = (Single)(pOtherTop.Y - pOriginTop.Y) / (pOtherTop.X - pOriginTop.X);
             Int32 xMin = Math.Min(pOriginTop.X, pOtherTop.X);
             Int32 xMax = Math.Max(pOriginTop.X, pOtherTop.X);
 
