@@ -78,19 +78,19 @@ namespace LudumDare26
                 // caller picks that direction from the wall's axis.
                 Vector2 wallEndPos = wallPos + new Vector2(-cosRot, sinRot);
 
-                Single screen3Dwall1 = Math3D.GetScreenTopY(wallPos.Y);
-                Single screen3Dwall2 = Math3D.GetScreenBottomY(wallPos.Y);
-                Single screen3Dwall3 = Math3D.GetScreenTopY(wallEndPos.Y);
+                Single originTopY = Math3D.GetScreenTopY(wallPos.Y);
+                Single originBottomY = Math3D.GetScreenBottomY(wallPos.Y);
+                Single otherTopY = Math3D.GetScreenTopY(wallEndPos.Y);
                 // Three screen points are built: the corner's top, the corner's bottom at the same
                 // column, and the far end's top. The far end's bottom is inferred in
                 // ConnectPoints3D by mirroring the top edge's slope.
-                Vector2i screenPosWall1 = new Vector2i((Int32)Math3D.GetScreenX(wallPos.X, screen3Dwall1), (Int32)screen3Dwall1);
+                Vector2i originTop = new Vector2i((Int32)Math3D.GetScreenX(wallPos.X, originTopY), (Int32)originTopY);
 
-                Vector2i screenPosWall2 = new Vector2i(screenPosWall1.X, (Int32)screen3Dwall2);
+                Vector2i originBottom = new Vector2i(originTop.X, (Int32)originBottomY);
 
-                Vector2i screenPosWall3 = new Vector2i((Int32)Math3D.GetScreenX(wallEndPos.X, screen3Dwall3), (Int32)screen3Dwall3);
+                Vector2i otherTop = new Vector2i((Int32)Math3D.GetScreenX(wallEndPos.X, otherTopY), (Int32)otherTopY);
 
-                ConnectPoints3D(screenPosWall1, screenPosWall2, screenPosWall3);
+                ConnectPoints3D(originTop, originBottom, otherTop);
             }
         }
 
