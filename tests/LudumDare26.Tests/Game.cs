@@ -85,7 +85,7 @@ namespace LudumDare26.Tests
             }
         }
 
-                public static Boolean IsWhite(UInt32 color)
+        public static Boolean IsWhite(UInt32 color)
         {
             return (color & 0xFFFFFF) == 0xFFFFFF;
         }
